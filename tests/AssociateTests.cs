@@ -78,7 +78,7 @@ namespace PELDEBEX.Client.Note.Action.Tests
         [Fact]
         public void AnsweringNoStoresAndRaisesNothing()
         {
-            Associate(DialogResult.No, null, NewNote(1));
+            Associate(DialogResult.No, null, NewNote(1), NewNote(2));
 
             Assert.Single(m_captions);
             Assert.Empty(ServerProvider.Server.ItemRelationDB.Rows);

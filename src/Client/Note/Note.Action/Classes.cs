@@ -95,16 +95,16 @@ namespace PELDEBEX.Client.Note.Action
                 docItemRelations = new[]
                           {
                               new ItemRelation(parent.EntityType
-                                  , parent.Id, ItemType.Email ,(args.Note).Id ,args.ItemDirection),
+                                  , parent.Id, ItemType.Email ,args.Note.Id ,args.ItemDirection),
                               new ItemRelation(entity.EntityType
-                                               , entity.Id, ItemType.Email ,(args.Note).Id ,args.ItemDirection)
+                                               , entity.Id, ItemType.Email ,args.Note.Id ,args.ItemDirection)
                           };
             }
             else
             {
                 docItemRelations = new []{
                 new ItemRelation(entity.EntityType,entity.Id, ItemType.Email
-                                  , (args.Note).Id
+                                  , args.Note.Id
                                   , args.ItemDirection)
                 };
             }
@@ -148,7 +148,7 @@ namespace PELDEBEX.Client.Note.Action
             }
             else
             {
-                if (m_ifAssociate == true)
+                if (m_ifAssociate)
                 {
                     try
                     {
@@ -203,8 +203,7 @@ namespace PELDEBEX.Client.Note.Action
 
         private EventArgs OnAssociate(string key, object sender, EventArgs e)
         {
-            var ee = (AssociateEventArgs)e;
-            return Associate(sender, ee);
+            return Associate(sender, (AssociateEventArgs)e);
         }
 
         private NewNoteEventArgs Associate(object sender, AssociateEventArgs args)

@@ -131,9 +131,8 @@ namespace PELDEBEX.Client.Note.Action
             catch (Exception ex)
             {
                 m_logger.Error("Failed to insert calendar link!",ex);
-                string strTip = ex.Message;
                 string strCaption = LanguageService.GetString("Common.Dialog.9");
-                PELDEBEXMessageBox.Show(strTip, strCaption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                PELDEBEXMessageBox.Show(ex.Message, strCaption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 return;
                 
             }
@@ -165,9 +164,8 @@ namespace PELDEBEX.Client.Note.Action
                     catch (Exception ex)
                     {
                         m_logger.Error("Failed to insert itemRelation!", ex);
-                        string strTip = ex.Message;
                         string strCaption = LanguageService.GetString("Common.Message.14");
-                        PELDEBEXMessageBox.Show(strTip, strCaption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                        PELDEBEXMessageBox.Show(ex.Message, strCaption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                         return;
                     }
                     #region 记录关联的邮件为已知

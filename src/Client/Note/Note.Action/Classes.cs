@@ -35,7 +35,7 @@ namespace PELDEBEX.Client.Note.Action
         private bool m_ifAssociate;
 
         /// <summary>
-        /// 新增的已关联记录
+        /// The newly associated records
         /// </summary>
         private readonly List<NewNoteEventArgs> m_updateList = new List<NewNoteEventArgs>();
         public AssociateWorker(object sender)
@@ -85,13 +85,13 @@ namespace PELDEBEX.Client.Note.Action
                 else m_ifAssociate = true;
             }
             ItemRelation[] docItemRelations;
-            //联系人要按照既定规则增加两条数据。
+            //A contact gets two rows, by the set rule.
             if (parent!=null && parent.EntityType == EntityType.Contact)
             {
-                //ItemRelation的关联方只包括有Id的实体，
-                //则当前联系人关联方不包括当前联系人的客户。
-                //增加一条数据记录实体与当前联系人的关系，
-                //同时增加一条数据记录当前联系人所属客户和当前联系人的关系。
+                //The related party of an ItemRelation is only an entity with an Id,
+                //so the current contact's related parties do not include the contact's account.
+                //Add one row for the relation of the entity and the current contact,
+                //and one row for the relation of the contact's account and the current contact.
                 docItemRelations = new[]
                           {
                               new ItemRelation(parent.EntityType
@@ -113,7 +113,7 @@ namespace PELDEBEX.Client.Note.Action
             try
             {
                  
-                //邮件都是新增的，邮件Id是全局主键，所以不需要删除旧的关系
+                //Mails are all new and a mail Id is a global key, so no old relation needs deleting
                 foreach (ItemRelation docItemRelation in docItemRelations)
                 {
                     if (
@@ -168,7 +168,7 @@ namespace PELDEBEX.Client.Note.Action
                         PELDEBEXMessageBox.Show(ex.Message, strCaption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                         return;
                     }
-                    #region 记录关联的邮件为已知
+                    #region Record the associated mails as known
                     if (!args.IsKnown)
                     {
                         var itemNew = new ItemNew(Global.Global.LoginUserId, ItemType.Email, args.ItemId, args.ItemDirection, true,args.IsRead);
